@@ -7,7 +7,7 @@ namespace Updater
 			// All paths are relative, so they resolve against the current working directory, not
 			// the executable's folder; the copies and the launch only work when started from the
 			// application root.
-			System.IO.Directory.CreateDirectory("misc\\updater");
+			System.IO.Directory.CreateDirectory(System.IO.Path.Combine("misc", "updater"));
 			// Overwrite is true so a rerun replaces copies left from an earlier update instead of
 			// throwing.
 			System.IO.File.Copy("assembly\\installlogicupdate.exe", "misc\\updater\\installlogicupdate.exe",true);

@@ -1,8 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.Windows;
-using LANNONOR.UtilFunctions;
-using LANNONOR.UtilFunctions.winapi;
+using PDA.UtilFunctions;
+using PDA.UtilFunctions.winapi;
 
 namespace InstallLOGicUpdate
 {

@@ -13,6 +13,7 @@ using PDA.LOGic.License;
 using PDA.UtilFunctions;
 using UpdateDistribution;
 using WCFLicense;
+using License = PDA.LOGic.License.License;
 
 namespace InstallLOGicUpdate;
 
