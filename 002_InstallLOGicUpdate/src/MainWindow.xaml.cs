@@ -240,6 +240,8 @@ public partial class MainWindow : Window
     {
         if (e.Error != null)
         {
+            DownloadKey = null;
+            btnInstall.IsEnabled = true;
             statusAreaDownload.Text = e.Error.WalkExceptionMessages();
         }
         else
