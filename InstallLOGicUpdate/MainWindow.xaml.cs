@@ -22,7 +22,7 @@ namespace InstallLOGicUpdate;
 /// </summary>
 public partial class MainWindow : Window
 {
-    public static readonly DependencyProperty CurrentVersionProperty = DependencyProperty.Register("CurrentlyInstalledVersion", typeof(Version), typeof(MainWindow));
+    public static readonly DependencyProperty CurrentlyInstalledVersionProperty = DependencyProperty.Register("CurrentlyInstalledVersion", typeof(Version), typeof(MainWindow));
 
     public static DependencyProperty CurrentlySelectedUpdateProperty =
         DependencyProperty.Register("CurrentlySelectedUpdate", typeof(Update), typeof(MainWindow));
@@ -65,8 +65,7 @@ public partial class MainWindow : Window
         AvailablePaidUpdates = WCFServiceClient.GetAllEligibleUpdates(License);
         if (CurrentlyInstalledVersion != null)
         {
-            var InstalledVersion = CurrentlyInstalledVersion;
-            PaidUpdatesAvailable = AvailablePaidUpdates.Where(x => x.Version > InstalledVersion).Count();
+            PaidUpdatesAvailable = AvailablePaidUpdates.Where(x => x.Version > CurrentlyInstalledVersion).Count();
         }
 
         AvailableUnpaidUpdates = WCFServiceClient.GetAllIneligibleUpdates(License); //unpaid updates - if your licence expires this is how you get eligible yet unpaid updates
@@ -82,8 +81,8 @@ public partial class MainWindow : Window
     /// </summary>
     public Version CurrentlyInstalledVersion
     {
-        get => (Version)GetValue(CurrentVersionProperty);
-        set => SetValue(CurrentVersionProperty, value);
+        get => (Version)GetValue(CurrentlyInstalledVersionProperty);
+        set => SetValue(CurrentlyInstalledVersionProperty, value);
     }
 
     public Update CurrentlySelectedUpdate
@@ -125,8 +124,7 @@ public partial class MainWindow : Window
         AvailablePaidUpdates = WCFServiceClient.GetAllEligibleUpdates(License);
         if (CurrentlyInstalledVersion != null)
         {
-            var InstalledVersion = CurrentlyInstalledVersion;
-            PaidUpdatesAvailable = AvailablePaidUpdates.Where(x => x.Version > InstalledVersion).Count();
+            PaidUpdatesAvailable = AvailablePaidUpdates.Where(x => x.Version > CurrentlyInstalledVersion).Count();
         }
 
         AvailableUnpaidUpdates = WCFServiceClient.GetAllIneligibleUpdates(License); //unpaid updates - if your licence expires this is how you get eligible yet unpaid updates
